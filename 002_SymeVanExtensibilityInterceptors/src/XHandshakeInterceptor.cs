@@ -60,9 +60,7 @@ namespace SymeVan.Extensibility.Interceptors
         {
             try
             {
-                // This gate is the message-tracking setting, not the handshake one, so invalid
-                // handshakes are logged according to the message switch.
-                if (!MessageTrackingEnabled)
+                if (!HandshakeTrackingEnabled)
                     return;
 
                 while (_fileUse)

@@ -16,8 +16,8 @@ namespace WebSocketsConsoleServer
             WebSocketServer socketserver = new WebSocketServer(12345, System.Net.IPAddress.Parse("127.0.0.1"));
             socketserver.OnReceive = OnReceive;
             socketserver.OnSend = OnSend;
-            socketserver.OnConnect = OnConnected;
-            socketserver.OnConnected = OnConnect;
+            socketserver.OnConnect = OnConnect;
+            socketserver.OnConnected = OnConnected;
             socketserver.OnDisconnect = OnDisconnect;
             // Five-minute timeout.
             socketserver.TimeOut = new TimeSpan(0, 5, 0);

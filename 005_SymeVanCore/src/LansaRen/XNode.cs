@@ -16,6 +16,11 @@ namespace SymeVan.Core.LansaRen
 
         public IXBaseSocket LansaRen { get; set; }
 
+        /// <summary>
+        /// The Guid, under the name the interceptors read.
+        /// </summary>
+        public Guid ClientGuid { get { return this.Guid; } }
+
         public XNode()
         {
         }   

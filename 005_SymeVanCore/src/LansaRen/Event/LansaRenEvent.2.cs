@@ -12,7 +12,7 @@ namespace SymeVan.Core.LansaRen.Event
     /// </summary>
     [Serializable]
     [DataContract]
-    public class LansaRenEvent : ILansaRenEvent
+    public class LansaRenEvent : ILansaRenEvent, ITextArgs
     {
         public LansaRenEvent()
         {
@@ -79,6 +79,16 @@ namespace SymeVan.Core.LansaRen.Event
         public override string ToString()
         {
             return this.PayLoad;
+        }
+
+        string ITextArgs.@event
+        {
+            get { return this.Event; }
+        }
+
+        string ITextArgs.data
+        {
+            get { return this.Data; }
         }
 
     }

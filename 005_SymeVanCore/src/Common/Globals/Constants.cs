@@ -1,0 +1,7 @@
+namespace SymeVan.Core.Common.Globals
+{
+    public static class Constants
+    {
+        public const int ProtocolBufferSize = 8192;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SymeVan.Core.Common.Protocol
+{
+    public interface ILansaRenAuthenticationPipeline
+    {
+        Task<bool> GetPrincipal(ILansaRenProtocol protocol);
+    }
+}

@@ -1,0 +1,6 @@
+namespace SymeVan.Core.Common.Protocol
+{
+    public interface IXWebSocketProtocol
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SymeVan.Core.Common.QoS
+{
+    public interface IQoSMessageModule
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace SymeVan.Core.Common.Socket
+{
+    /// <summary>
+    /// The server container as the protocols and the start see it.
+    /// </summary>
+    public interface ISymeVanerverContainer
+    {
+        bool WithInterceptors { get; }
+
+        void Start();
+    }
+}
