@@ -63,11 +63,11 @@ namespace SymeVan.Tests
         }
 
         [Fact]
-        public void AnErrorWithoutASocketReachesTheErrorLog()
+        public async Task AnErrorWithoutASocketReachesTheErrorLog()
         {
             var message = Guid.NewGuid().ToString();
             Assert.NotNull(TestServer.Location);
-            ErrorInterceptorsQueue.Push(new InvalidOperationException(message)).Wait();
+            await ErrorInterceptorsQueue.Push(new InvalidOperationException(message));
             Assert.Contains("Message: " + message + "\nException: System.InvalidOperationException", TestServer.Log("XErrorInterceptor", string.Empty, message));
         }
 
