@@ -23,11 +23,11 @@ namespace SymeVan.Core.LansaRen.CommunicationExtender.XBaseServerContainer
             this.HandshakeInterceptorsOn = bool.Parse(settings.Get("SymeVan.HandshakeInterceptorsOn"));
         }
 
-        public Uri Uri { get; set; }
+        public Uri Uri { get; private set; }
 
         public ISet<string> Origin { get; private set; }
 
-        public int HeartbeatTimeout { get; set; }
+        public int HeartbeatTimeout { get; private set; }
 
         public bool MessageInterceptorsOn { get; set; }
 
