@@ -16,14 +16,14 @@ namespace SymeVan.Tests
 {
     /// <summary>
     /// One server container for all tests, started as the program starts it, on the location of
-    /// tests/App.config; the culture gives the interceptors' log names a date without "/".
+    /// tests/App.config, under a culture whose short date holds "/", which the log names must not take.
     /// </summary>
     public static class TestServer
     {
         static TestServer()
         {
-            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("sv-SE");
-            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Composable.GetExport<ISymeVanerverContainer>().Start();
         }
 

@@ -43,7 +43,7 @@ namespace SymeVan.Extensibility.Interceptors
 
             // The date is fixed when the instance is built, so a long-running instance keeps
             // writing to the file named for its start day.
-            FileName = InterceptorName + DateTime.Now.ToShortDateString() + ".log";
+            FileName = InterceptorName + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
         }
 
         public string LogPath { get; set; }

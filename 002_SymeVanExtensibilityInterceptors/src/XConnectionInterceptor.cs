@@ -8,7 +8,7 @@ using SymeVan.Plugin.Framework.Attributes;
 namespace SymeVan.Extensibility.Interceptors
 {
     /// <summary>
-    /// This is an example of an <see cref="IConnectionInterceptor"/>. Please note that the logging example provided in this sample is NOT lock safe...
+    /// This is an example of an <see cref="IConnectionInterceptor"/>.
     /// </summary>
     [Export(typeof(IConnectionInterceptor))]
     public sealed class XConnectionInterceptor : XBaseInterceptor, IConnectionInterceptor
@@ -17,7 +17,7 @@ namespace SymeVan.Extensibility.Interceptors
         /// Static, so it is shared by every instance of this class, and Connected and Disconnected
         /// wait on the same flag because they append to the same file.
         /// </summary>
-        private static bool _fileUse;
+        private static int _fileUse;
         /// <summary>
         /// A new connection is made
         /// </summary>
@@ -31,12 +31,10 @@ namespace SymeVan.Extensibility.Interceptors
                 if (!ConnectionTrackingEnabled)
                     return;
 
-                // Polls every 500 ms until the other writer clears the flag; the check and the set
-                // below are separate steps, not one atomic step.
-                while (_fileUse)
+                // Polls every 500 ms until the other writer clears the flag, and takes it in the
+                // same atomic step.
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
                     sw.WriteLine("Connected: " + DateTime.Now);
@@ -47,13 +45,13 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
                 // Clears the flag on any failure so that later calls do not wait forever; the
                 // exception itself is discarded and nothing is logged.
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
         /// <summary>
@@ -67,10 +65,8 @@ namespace SymeVan.Extensibility.Interceptors
                 if (!ConnectionTrackingEnabled)
                     return;
 
-                while (_fileUse)
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
 
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
@@ -85,11 +81,11 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
     }

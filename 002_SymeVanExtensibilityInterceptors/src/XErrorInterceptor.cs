@@ -14,7 +14,7 @@ namespace SymeVan.Extensibility.Interceptors
         /// <summary>
         /// Shared by both OnError overloads, since both append to the same daily file.
         /// </summary>
-        private static bool _fileUse;
+        private static int _fileUse;
         /// <summary>
         /// <see cref="IErrorInterceptor"/>
         /// </summary>
@@ -27,10 +27,8 @@ namespace SymeVan.Extensibility.Interceptors
                     return;
 
                 // Waits in 500 ms steps while the other overload or another caller is writing.
-                while (_fileUse)
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
                     sw.WriteLine("Error: " + DateTime.Now);
@@ -44,13 +42,13 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
                 // Any failure here, including a null socket part, drops the entry silently and
                 // frees the flag for the next caller.
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
         /// <summary>
@@ -65,10 +63,8 @@ namespace SymeVan.Extensibility.Interceptors
                 if (!ErrorTrackingEnabled)
                     return;
 
-                while (_fileUse)
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
                     sw.WriteLine("Error: " + DateTime.Now);
@@ -79,11 +75,11 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
     }

@@ -9,7 +9,7 @@ using SymeVan.Plugin.Framework.Attributes;
 namespace SymeVan.Extensibility.Interceptors
 {
     /// <summary>
-    /// This is an example of an <see cref="IHandshakeInterceptor"/>. Please note that the logging example provided in this sample is NOT lock safe...
+    /// This is an example of an <see cref="IHandshakeInterceptor"/>.
     /// </summary>
     [Export(typeof(IHandshakeInterceptor))]
     public sealed class XHandshakeInterceptor : XBaseInterceptor, IHandshakeInterceptor
@@ -17,7 +17,7 @@ namespace SymeVan.Extensibility.Interceptors
         /// <summary>
         /// One flag for both handshake callbacks, because they share a single log file.
         /// </summary>
-        private static bool _fileUse;
+        private static int _fileUse;
         /// <summary>
         /// <see cref="IHandshakeInterceptor.HandshakeCompleted"/>
         /// </summary>
@@ -30,10 +30,8 @@ namespace SymeVan.Extensibility.Interceptors
                     return;
 
                 // Sleeps in 500 ms steps until the other writer releases the flag.
-                while (_fileUse)
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
                     sw.WriteLine("HandshakeCompleted: " + DateTime.Now);
@@ -46,11 +44,11 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
         /// <summary>
@@ -63,10 +61,8 @@ namespace SymeVan.Extensibility.Interceptors
                 if (!HandshakeTrackingEnabled)
                     return;
 
-                while (_fileUse)
+                while (Interlocked.Exchange(ref _fileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _fileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + FileName, true))
                 {
                     sw.WriteLine("HandshakeInvalid: " + DateTime.Now);
@@ -78,13 +74,13 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _fileUse = false;
+                _fileUse = 0;
             }
             catch
             {
                 // Clearing the flag on failure keeps the completed-handshake callback from waiting
                 // indefinitely.
-                _fileUse = false;
+                _fileUse = 0;
             }
         }
     }

@@ -9,7 +9,7 @@ using SymeVan.Plugin.Framework.Attributes;
 namespace SymeVan.Extensibility.Interceptors
 {
     /// <summary>
-    /// This is an example of an <see cref="IMessageInterceptor"/>. Please note that the logging example provided in this sample is NOT lock safe...
+    /// This is an example of an <see cref="IMessageInterceptor"/>.
     /// </summary>
     [Export(typeof(IMessageInterceptor))]
     public sealed class XMessageInterceptor : XBaseInterceptor, IMessageInterceptor
@@ -18,8 +18,8 @@ namespace SymeVan.Extensibility.Interceptors
         /// Separate static flags for incoming and outgoing traffic, because each direction appends
         /// to its own file, so one direction never waits on the other.
         /// </summary>
-        private static bool _inFileUse;
-        private static bool _outFileUse;
+        private static int _inFileUse;
+        private static int _outFileUse;
 
         private readonly string _inFileName;
         private readonly string _outFileName;
@@ -28,8 +28,8 @@ namespace SymeVan.Extensibility.Interceptors
         {
             // The base FileName is not used here; each direction gets its own daily file, fixed to
             // the date on which this instance was constructed.
-            _inFileName = InterceptorName + DateTime.Now.ToShortDateString() + "_Incomming.log";
-            _outFileName = InterceptorName + DateTime.Now.ToShortDateString() + "_Outgoing.log";
+            _inFileName = InterceptorName + DateTime.Now.ToString("yyyy-MM-dd") + "_Incomming.log";
+            _outFileName = InterceptorName + DateTime.Now.ToString("yyyy-MM-dd") + "_Outgoing.log";
         }
 
         /// <summary>
@@ -46,10 +46,8 @@ namespace SymeVan.Extensibility.Interceptors
 
                 // Only other incoming writers wait here; outgoing writes proceed in parallel
                 // against the other file.
-                while (_inFileUse)
+                while (Interlocked.Exchange(ref _inFileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _inFileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + _inFileName, true))
                 {
                     sw.WriteLine("Incomming: " + DateTime.Now);
@@ -64,11 +62,11 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _inFileUse = false;
+                _inFileUse = 0;
             }
             catch
             {
-                _inFileUse = false;
+                _inFileUse = 0;
             }
         }
         /// <summary>
@@ -82,10 +80,8 @@ namespace SymeVan.Extensibility.Interceptors
                     return;
 
                 // Waits only on other outgoing writes, in 500 ms steps.
-                while (_outFileUse)
+                while (Interlocked.Exchange(ref _outFileUse, 1) == 1)
                     Thread.Sleep(500);
-
-                _outFileUse = true;
                 using (var sw = new StreamWriter(LogPath + "\\" + _outFileName, true))
                 {
                     sw.WriteLine("Outgoing: " + DateTime.Now);
@@ -101,12 +97,12 @@ namespace SymeVan.Extensibility.Interceptors
                     sw.Close();
                     sw.Dispose();
                 }
-                _outFileUse = false;
+                _outFileUse = 0;
             }
             catch
             {
                 // Any failure discards the entry and frees the outgoing flag.
-                _outFileUse = false;
+                _outFileUse = 0;
             }
         }
     }
