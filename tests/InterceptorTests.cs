@@ -1,8 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using SymeVan.Core.LansaRen;
 using SymeVan.Core.LansaRen.CommunicationExtender.XBaseServerContainer;
+using SymeVan.Core.LansaRen.Interceptor;
+using SymeVan.Core.Plugin.MEF;
+using SymeVan.Core.Utility.Protocol;
 using SymeVan.Core.Utility.MessageQueue.Interceptors;
 using Xunit;
 
@@ -34,8 +41,6 @@ namespace SymeVan.Tests
         public void ARefusedOriginIsLoggedAsAnInvalidHandshake()
         {
             var alias = "Refused" + Guid.NewGuid().ToString("N");
-            // Gated by the handshake switch alone: the message switch is off meanwhile.
-            ConfigurationLoader.ConfigurationSettings.MessageInterceptorsOn = false;
             ConfigurationLoader.ConfigurationSettings.Origin.Remove("*");
             try
             {
@@ -44,7 +49,6 @@ namespace SymeVan.Tests
             finally
             {
                 ConfigurationLoader.ConfigurationSettings.Origin.Add("*");
-                ConfigurationLoader.ConfigurationSettings.MessageInterceptorsOn = true;
             }
             Assert.Matches("HandshakeInvalid: .*\nFrom: 127.0.0.1\nHandler: " + alias + "\nProtocol: RFC6455", TestServer.Log("XHandshakeInterceptor", string.Empty, alias));
         }
@@ -72,21 +76,32 @@ namespace SymeVan.Tests
         }
 
         [Fact]
-        public void ASwitchedOffLogGetsNothing()
+        public void TheHandshakeLogFollowsItsOwnSwitchAlone()
         {
-            var alias = "Off" + Guid.NewGuid().ToString("N");
-            ConfigurationLoader.ConfigurationSettings.HandshakeInterceptorsOn = false;
-            try
+            var settings = ConfigurationLoader.ConfigurationSettings;
+            var aliases = new List<string>();
+            using (var client = new TcpClient(TestServer.Location.Host, TestServer.Location.Port))
             {
-                TestServer.Raw("/" + alias, "Sec-WebSocket-Version: 13\r\n");
-                // The connection log, still on, is written after the handshake log would be.
-                Assert.Contains("Handler: " + alias, TestServer.Log("XConnectionInterceptor", string.Empty, "Handler: " + alias));
+                foreach (var on in new[] { false, true })
+                {
+                    settings.HandshakeInterceptorsOn = on;
+                    settings.MessageInterceptorsOn = !on;
+                    try
+                    {
+                        // An interceptor reads the switches when made: a composition of its own makes a new one.
+                        var interceptor = new CompositionContainer(Composable.AggrCatalog).GetExportedValue<IHandshakeInterceptor>();
+                        aliases.Add("Switch" + Guid.NewGuid().ToString("N"));
+                        interceptor.HandshakeInvalid(new XBaseSocket { Alias = aliases[^1], Socket = client.Client }, new Rfc6455Protocol(string.Empty, new List<string>()));
+                    }
+                    finally
+                    {
+                        settings.HandshakeInterceptorsOn = settings.MessageInterceptorsOn = true;
+                    }
+                }
             }
-            finally
-            {
-                ConfigurationLoader.ConfigurationSettings.HandshakeInterceptorsOn = true;
-            }
-            Assert.DoesNotContain(alias, TestServer.Log("XHandshakeInterceptor", string.Empty, string.Empty));
+            var log = TestServer.Log("XHandshakeInterceptor", string.Empty, aliases[1]);
+            Assert.DoesNotContain(aliases[0], log);
+            Assert.Contains("Handler: " + aliases[1], log);
         }
     }
 }

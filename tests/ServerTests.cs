@@ -1,11 +1,17 @@
 using System;
+using System.ComponentModel.Composition;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
+using System.Threading;
 using System.Threading.Tasks;
 using SymeVan.Core;
+using SymeVan.Core.LansaRen;
 using SymeVan.Core.LansaRen.CommunicationExtender.XBaseServerContainer;
 using SymeVan.Core.LansaRen.Event;
+using SymeVan.Core.LansaRen.Interface;
+using SymeVan.Core.LansaRen.Protocol;
 using SymeVan.Core.Plugin.MEF;
 using SymeVan.Core.Utility.Serialization;
 using Xunit;
@@ -108,6 +114,7 @@ namespace SymeVan.Tests
             Assert.Null(new LansaRenEvent("no json").Event);
             Assert.ThrowsAny<Exception>(() => new LansaRenEvent("{\"event\":\"tick\"}"));
             Assert.Equal("{\"data\":5,\"event\":\"tick\"}", new LansaRenEvent<int>(5, "tick").ToString());
+            Assert.Equal("{\"data\":\"5\",\"event\":\"tick\"}", new LansaRenEvent("tick", "5").ToString());
         }
 
         [Fact]
@@ -132,6 +139,36 @@ namespace SymeVan.Tests
             // The tests' build puts each plug-in into a sub-folder of Plugins/.
             Assert.Contains(Composable.AggregateCatalogs, path => path.EndsWith("SymeVan.Extensibility.Handlers"));
             Assert.Contains(Composable.AggrCatalog.Parts, part => part.ToString().Contains("GenericText"));
+        }
+
+        [Fact]
+        public void ComposableSharesOnePartAcrossObjectsAndThrowsWhatFailsToCompose()
+        {
+            var a = new XBaseSocket();
+            Assert.Same(SymeVan.Plugin.Framework.Composable.GetExport<IXBaseServerContainer>(), a.XBaseServerContainer);
+            Assert.Same(a.LansaRenFactory, new XBaseSocket().LansaRenFactory);
+            Assert.ThrowsAny<CompositionException>(() => new Unsatisfied());
+        }
+
+        [Fact]
+        public void AClientResetDuringTheHandshakeIsClosedWithoutHarm()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new TcpClient();
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            var socket = listener.AcceptSocket();
+            listener.Stop();
+            client.Client.LingerState = new LingerOption(true, 0);
+            client.Client.Close();
+            new ProtocolHandshakeHandler("*", TestServer.Location.ToString()).Shake(socket);
+            Assert.True(SpinWait.SpinUntil(() => socket.SafeHandle.IsClosed, 5000));
+        }
+
+        public class Unsatisfied : Composable
+        {
+            [Import]
+            public IDisposable Missing { get; set; }
         }
 
         public class PublicConstructor

@@ -49,9 +49,9 @@ namespace SymeVan.Core.LansaRen.Event
         {
             get
             {
-                // Throws if Json was never set, for example after the parameterless or name/json
-                // constructors.
-                return this.Json.ToString();
+                // Without parsed JSON, for example after the name/json or binary constructors, the
+                // event and data are written as JSON.
+                return this.Json != null ? this.Json.ToString() : global::SymeVan.Core.Utility.Serialization.Json.Serialize(this);
             }
             set { this.Json = value;}          
         }

@@ -77,7 +77,17 @@ namespace SymeVan.Core.LansaRen.Protocol
         private void ReadShake(IAsyncResult ar)
         {
             var handShakeState = (HandShakeState)ar.AsyncState;
-            var read = handShakeState.WorkSocket.EndReceive(ar);
+            int read;
+            try
+            {
+                read = handShakeState.WorkSocket.EndReceive(ar);
+            }
+            catch (SocketException)
+            {
+                // The client went away during the handshake.
+                handShakeState.WorkSocket.Close();
+                return;
+            }
             // A null result means no registered protocol matched the request.
             var protocol = this.LansaRenProtocolFactory.GetLansaRenProtocol(handShakeState.Buffer, read, this.Location, this.Origin);
             if (protocol == null)
@@ -95,10 +105,10 @@ namespace SymeVan.Core.LansaRen.Protocol
                 var bytesb = Encoding.UTF8.GetBytes(sB.ToString());
                 if (bytesb.Length > 0)
                 {
-                    handShakeState.WorkSocket.BeginSend(bytesb, 0, bytesb.Length, SocketFlags.None, null,
+                    handShakeState.WorkSocket.BeginSend(bytesb, 0, bytesb.Length, SocketFlags.None, ar2 => handShakeState.WorkSocket.Close(),
                                                         handShakeState);
                 }
-                // After the 400 the socket is left open and no handler is created.
+                // After the 400 the socket is closed and no handler is created.
                 return;
             }
             

@@ -5,20 +5,22 @@ using System.Linq;
 namespace SymeVan.Plugin.Framework
 {
     /// <summary>
-    /// One container over the catalog of SymeVan.Core.Plugin.MEF.Composable, so a shared part is
-    /// one instance for every caller.
+    /// The container that SymeVan.Core.Plugin.MEF.Composable composes every object in, so a shared
+    /// part is one instance for every caller.
     /// </summary>
     public static class Composable
     {
-        private static readonly Lazy<CompositionContainer> Container = new Lazy<CompositionContainer>(
-            () => new CompositionContainer(SymeVan.Core.Plugin.MEF.Composable.AggrCatalog, true));
+        private static CompositionContainer Container
+        {
+            get { return SymeVan.Core.Plugin.MEF.Composable.SharedContainer; }
+        }
 
         /// <summary>
         /// Null where nothing exports T.
         /// </summary>
         public static T GetExport<T>()
         {
-            return Container.Value.GetExports<T>().Select(e => e.Value).FirstOrDefault();
+            return Container.GetExports<T>().Select(e => e.Value).FirstOrDefault();
         }
 
         /// <summary>
@@ -26,7 +28,7 @@ namespace SymeVan.Plugin.Framework
         /// </summary>
         public static T GetExport<T>(Type type)
         {
-            return Container.Value.GetExports<T>().Select(e => e.Value).FirstOrDefault(e => e.GetType() == type);
+            return Container.GetExports<T>().Select(e => e.Value).FirstOrDefault(e => e.GetType() == type);
         }
     }
 }

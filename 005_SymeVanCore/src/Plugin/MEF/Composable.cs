@@ -43,6 +43,9 @@ namespace SymeVan.Core.Plugin.MEF
             // Adds this core assembly's own parts alongside the plugin folders.
             AggrCatalog.Catalogs.Add(new AssemblyCatalog(Assembly.GetExecutingAssembly()));
 
+            // One container for every object, so a shared part is one instance for all of them.
+            SharedContainer = new CompositionContainer(AggrCatalog, true);
+
 
 
         }
@@ -58,6 +61,7 @@ namespace SymeVan.Core.Plugin.MEF
         public static ICollection<string> AggregateCatalogs { get; private set; }
         public static DirectoryCatalog ExportsCatalog { get; private set; }
         public static AggregateCatalog AggrCatalog { get; private set; }
+        public static CompositionContainer SharedContainer { get; private set; }
 
 
         public CompositionContainer Container { get; private set;}
@@ -67,13 +71,14 @@ namespace SymeVan.Core.Plugin.MEF
         {
             try
             {
-                Container = new CompositionContainer(AggrCatalog);
+                Container = SharedContainer;
                 
-                Container.ComposeParts(this);
+                // Fills the imports without keeping the object in the container.
+                Container.SatisfyImportsOnce(this);
             }
             catch (Exception ex)
             {
-                ex.ToString();
+                throw new CompositionException("Composing " + GetType().Name + " failed", ex);
             }
         }
 

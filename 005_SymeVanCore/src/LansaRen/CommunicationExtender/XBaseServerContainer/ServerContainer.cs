@@ -20,8 +20,8 @@ namespace SymeVan.Core.LansaRen.CommunicationExtender.XBaseServerContainer
 {
     /// <summary>
     /// The server: listens on the configured location and hands each accepted socket to the loaded
-    /// protocol that takes its opening bytes, else to a ProtocolHandshakeHandler. Every composition
-    /// makes its own instance, so the connected clients are kept in the static XNodes.
+    /// protocol that takes its opening bytes, else to a ProtocolHandshakeHandler. The connected
+    /// clients are kept in XNodes.
     /// </summary>
     [Export(typeof(IXBaseServerContainer))]
     [Export(typeof(ISymeVanerverContainer))]
