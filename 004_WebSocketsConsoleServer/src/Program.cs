@@ -62,10 +62,10 @@ namespace WebSocketsConsoleServer
                     // Leaves just "x,y", e.g. "Reflect (150,20)" becomes "150,20".
                     string reflect = frame.Replace("Reflect (", "").Replace(")", "");
                     string[] coords = reflect.Split(new Char[] { ',' });
-                    // Spaces around a number still parse; any other non-numeric text throws
-                    // FormatException.
-                    int x = int.Parse(coords[0]);
-                    int y = int.Parse(coords[1]);
+                    // Spaces around a number still parse; any other text is left unanswered.
+                    int x, y;
+                    if (coords.Length < 2 || !int.TryParse(coords[0], out x) || !int.TryParse(coords[1], out y))
+                        break;
                     // Mirrors across the 400-wide area: x 150 becomes 250, and the reply is
                     // "250,20".
                     x = 400 - x;

@@ -585,6 +585,7 @@ namespace SymeVan.Protocol
             {
                 await ErrorInterceptorsQueue.Push(e);
                 Composable.GetExport<IXLogger>().Error(e, "Method Receive");
+                await this.Disconnect(true);
             }
         }
 
