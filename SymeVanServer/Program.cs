@@ -13,7 +13,7 @@ namespace SymeVan.Server
     {
         static void Main(string[] args)
         {
-            Composable.GetExport<ISymeVanerverContainer>().Start();
+            Composable.GetExport<ISymeVanServerContainer>().Start();
             Console.WriteLine("SymeVan server listening on " + ConfigurationLoader.ConfigurationSettings.Uri);
             Thread.Sleep(Timeout.Infinite);
         }

@@ -24,7 +24,7 @@ namespace SymeVan.Tests
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            Composable.GetExport<ISymeVanerverContainer>().Start();
+            Composable.GetExport<ISymeVanServerContainer>().Start();
         }
 
         public static Uri Location

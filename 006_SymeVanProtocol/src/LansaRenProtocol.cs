@@ -534,7 +534,7 @@ namespace SymeVan.Protocol
                 if (!this._interceptorStateChecked)
                 {
                     this._interceptorStateChecked = true;
-                    InterceptorsOn = Composable.GetExport<ISymeVanerverContainer>().WithInterceptors;
+                    InterceptorsOn = Composable.GetExport<ISymeVanServerContainer>().WithInterceptors;
                 }
 
                 if (LicensePulse.ScaleOutEnabled())

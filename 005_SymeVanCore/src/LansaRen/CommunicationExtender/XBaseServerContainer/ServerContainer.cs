@@ -24,8 +24,8 @@ namespace SymeVan.Core.LansaRen.CommunicationExtender.XBaseServerContainer
     /// clients are kept in XNodes.
     /// </summary>
     [Export(typeof(IXBaseServerContainer))]
-    [Export(typeof(ISymeVanerverContainer))]
-    public class ServerContainer : IXBaseServerContainer, ISymeVanerverContainer
+    [Export(typeof(ISymeVanServerContainer))]
+    public class ServerContainer : IXBaseServerContainer, ISymeVanServerContainer
     {
         public static readonly RepositoryInstance<Guid, XNode> XNodes = new RepositoryInstance<Guid, XNode>();
 

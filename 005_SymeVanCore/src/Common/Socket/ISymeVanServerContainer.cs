@@ -3,7 +3,7 @@ namespace SymeVan.Core.Common.Socket
     /// <summary>
     /// The server container as the protocols and the start see it.
     /// </summary>
-    public interface ISymeVanerverContainer
+    public interface ISymeVanServerContainer
     {
         bool WithInterceptors { get; }
 
