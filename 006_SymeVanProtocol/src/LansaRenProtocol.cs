@@ -353,7 +353,7 @@ namespace SymeVan.Protocol
                 {
                     return;
                 }
-                if (this._protocolState != LansaRenProtocol.ProtocolState.Connected && this._protocolState != LansaRenProtocol.ProtocolState.Error)
+                if (this._protocolState != ProtocolState.Connected && this._protocolState != ProtocolState.Error)
                 {
                     return;
                 }
@@ -362,10 +362,10 @@ namespace SymeVan.Protocol
                     this._cancellation.Cancel();
                 }
                 LicensePulse.Disconnect(this);
-                this._protocolState = LansaRenProtocol.ProtocolState.Disconnected;
+                this._protocolState = ProtocolState.Disconnected;
                 if (this.InterceptorsOn)
                 {
-                    await ConnectionInterceptorsQueue.Push(new SymeVan.Core.Utility.MessageQueue.Interceptors.ConnectionInfo
+                    await ConnectionInterceptorsQueue.Push(new ConnectionInfo
                     {
                         ConnectionEvent = ConnectionEvent.Close,
                         Protocol = this
@@ -381,10 +381,7 @@ namespace SymeVan.Protocol
                 await this.Close(1000);
                 if (this.ConnectionContext != null)
                 {
-                    Composable.GetExport<IXLogger>().Verbose("Protocol - Connection closed {@context}", new object[]
-				{
-					this.ConnectionContext.LogProperties
-				});
+                    Composable.GetExport<IXLogger>().Verbose("Protocol - Connection closed {@context}", this.ConnectionContext.LogProperties);
                 }
                 if (this.Transport != null)
                 {
@@ -398,7 +395,7 @@ namespace SymeVan.Protocol
             }
             catch (Exception ex)
             {
-                Composable.GetExport<IXLogger>().Error(ex, "Protocol.Disconnect", new object[0]);
+                Composable.GetExport<IXLogger>().Error(ex, "Protocol.Disconnect");
             }
             finally
             {
@@ -443,8 +440,8 @@ namespace SymeVan.Protocol
 
 
 
-            this._protocolState = LansaRenProtocol.ProtocolState.Connected;
-            Composable.GetExport<IXLogger>().Verbose("Protocol - New Connection {@context}", new object[] { this.ConnectionContext.LogProperties });
+            this._protocolState = ProtocolState.Connected;
+            Composable.GetExport<IXLogger>().Verbose("Protocol - New Connection {@context}", this.ConnectionContext.LogProperties);
 
         }
 
@@ -483,7 +480,7 @@ namespace SymeVan.Protocol
         {
             try
             {
-                Composable.GetExport<IXLogger>().Verbose("Protocol - OnFrameReady, type: {t}", new object[] { op });
+                Composable.GetExport<IXLogger>().Verbose("Protocol - OnFrameReady, type: {t}", op);
                 if (op.Equals(FrameType.Ping))
                 {
                     await this.Pong(payload.ToArray());
@@ -519,7 +516,7 @@ namespace SymeVan.Protocol
             }
             catch (Exception e)
             {
-                Composable.GetExport<IXLogger>().Verbose(e, "Could not process frame: {f}", System.Text.Encoding.UTF8.GetString(payload.ToArray()));
+                Composable.GetExport<IXLogger>().Verbose(e, "Could not process frame: {f}", Encoding.UTF8.GetString(payload.ToArray()));
                 await this.Disconnect(true);
             }
         }
@@ -624,7 +621,7 @@ namespace SymeVan.Protocol
             }
             else
             {
-                if (message.Controller != "cluster".ToLower())
+                if (message.Controller != "cluster")
                 {
                     //Call locally
                     await this.LansaRenPipeline.OnIncomingMessage(controller, message);
@@ -843,10 +840,10 @@ namespace SymeVan.Protocol
 
                     Composable.GetExport<IXLogger>().Verbose("Sending initial {op} to client {id}", "PING", this.ConnectionContext.PersistentId);
                     await this.Ping(Encoding.UTF8.GetBytes(this.ConnectionContext.PersistentId.ToString())); //convert to bytes
-                    while (this._protocolState == LansaRenProtocol.ProtocolState.Connected)
+                    while (this._protocolState == ProtocolState.Connected)
                     {
                         await Task.Delay(ConfigurationSetting.HeartbeatTimeout, this._cancellation.Token);
-                        if (this._protocolState != LansaRenProtocol.ProtocolState.Connected)
+                        if (this._protocolState != ProtocolState.Connected)
                         {
                             Composable.GetExport<IXLogger>().Error("Stopping {op} to client", "PING", this.ConnectionContext.PersistentId);
                             return;
@@ -890,7 +887,7 @@ namespace SymeVan.Protocol
         public virtual async Task FatalError(Exception e)
         {
             await this.Send(this.OnOutgoingFrame(new Message(e, "4", "")));
-            this._protocolState = LansaRenProtocol.ProtocolState.Error;
+            this._protocolState = ProtocolState.Error;
             await this.Disconnect();
         }
 

@@ -18,14 +18,14 @@ namespace SymeVan.Core.LansaRen.Protocol
     /// </summary>
     public class ProtocolHandshakeHandler : Composable
     {
-        [Import(typeof(SymeVan.Core.LansaRen.Interface.IXBaseServerContainer))]
+        [Import(typeof(IXBaseServerContainer))]
         private IXBaseServerContainer XBaseServerContainer { get; set; }
 
-        [Import(typeof(LansaRen.Helpers.Factories.ILansaRenFactory))]
-        private LansaRen.Helpers.Factories.ILansaRenFactory LansaRenFactory { get; set; }
+        [Import(typeof(ILansaRenFactory))]
+        private ILansaRenFactory LansaRenFactory { get; set; }
 
-        [Import(typeof(LansaRen.Helpers.Factories.ILansaRenProtocolFactory))]
-        private LansaRen.Helpers.Factories.ILansaRenProtocolFactory LansaRenProtocolFactory { get; set; }
+        [Import(typeof(ILansaRenProtocolFactory))]
+        private ILansaRenProtocolFactory LansaRenProtocolFactory { get; set; }
 
         private class HandShakeState
         {            
@@ -71,7 +71,7 @@ namespace SymeVan.Core.LansaRen.Protocol
             var state = new HandShakeState();
             state.WorkSocket = socket;
             // The handshake continues on an I/O thread in ReadShake, so Shake returns at once.
-            state.WorkSocket.BeginReceive(state.Buffer, 0, HandShakeState.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadShake), state);
+            state.WorkSocket.BeginReceive(state.Buffer, 0, HandShakeState.BufferSize, SocketFlags.None, this.ReadShake, state);
         }
 
         private void ReadShake(IAsyncResult ar)
