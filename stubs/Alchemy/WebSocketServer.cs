@@ -1,5 +1,5 @@
 // Stand-in for the Alchemy WebSocket library, which no package registry here serves: only the
-// members that 004_WebSocketsConsoleServer calls. It answers the RFC 6455 opening handshake
+// members that WebSocketsConsoleServer calls. It answers the RFC 6455 opening handshake
 // itself and hands the frames to the SDK's WebSocket.
 using System;
 using System.Collections.Generic;
